@@ -140,7 +140,7 @@ namespace Kangaroo2Component
                 foreach (var goal in Goals)
                 {
                     if (goal.PIndex == null)
-                        PS.AssignPIndex(goal, Tol);
+                        PS.AssignPIndex(goal, Tol, add);
                 }
 
 
