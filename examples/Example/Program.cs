@@ -28,8 +28,8 @@ namespace Example
             var doc = new GH_Document();
             doc.AddObject(component, false);
 
-            // A user's script: a cable of two lengths hung between two anchors, each length 1.5
-            // apart from its rest length of 2.5.
+            // A user's script: a cable of two lengths hung between two anchors; each length wants
+            // 2.5, and neither is met at the start (1.41 and 3.16).
             var a = new Point3d(0, 0, 0);
             var b = new Point3d(1, 1, 0);
             var c = new Point3d(4, 0, 0);
